@@ -203,7 +203,7 @@ public partial class App : System.Windows.Application
 
         try
         {
-            await Services.AppUpdateRunner.CheckForUpdatesAsync(_mainWindow, userInitiated: true);
+            await Services.AppUpdateRunner.CheckForUpdatesAsync(_mainWindow, isUserInitiated: true);
         }
         finally
         {

@@ -11,7 +11,7 @@ namespace Keyboardinator
     {
         // ── Data paths ────────────────────────────────────────────────────────
 
-        private static readonly string DataDir =
+        internal static readonly string DataDir =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Keyboardinator");
 
         private static string ShortcutsFile => Path.Combine(DataDir, "shortcuts.json");

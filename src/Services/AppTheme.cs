@@ -1,0 +1,7 @@
+namespace Keyboardinator.Services;
+
+internal enum AppTheme
+{
+    Light,
+    Dark
+}
