@@ -13,7 +13,8 @@ internal static class TestSetup
 
     /// <summary>
     /// The data folders are read once, so the user's application-data folders are pointed at a
-    /// temporary folder before any test touches them.
+    /// temporary folder before any test touches them. They are made here, since on Linux a folder
+    /// that does not exist is read as "".
     /// </summary>
     [ModuleInitializer]
     internal static void PointDataFoldersAtTemp()
@@ -22,5 +23,7 @@ internal static class TestSetup
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
         DataDir = Path.Combine(root, "config", "Keyboardinator");
+        Directory.CreateDirectory(DataDir);
+        Directory.CreateDirectory(Path.Combine(root, "data"));
     }
 }
