@@ -309,7 +309,13 @@ public partial class App : System.Windows.Application
     {
         toolStrip.BackColor = palette.Background;
         toolStrip.ForeColor = palette.Foreground;
-        toolStrip.Font = CreateContextMenuFont();
+        // The menu is themed on every opening, so a font equal to the one in use is released
+        // at once instead of replacing it.
+        var font = CreateContextMenuFont();
+        if (font.Equals(toolStrip.Font))
+            font.Dispose();
+        else
+            toolStrip.Font = font;
         toolStrip.ImageScalingSize = new System.Drawing.Size(20, 20);
         toolStrip.Padding = new System.Windows.Forms.Padding(0, 6, 0, 6);
         toolStrip.Renderer = new ThemedContextMenuRenderer(palette);

@@ -41,7 +41,10 @@ namespace Keyboardinator
             catch { }
 
             var defaults = CreateDefaults();
-            defaults.Save();
+            if (!File.Exists(ShortcutsFile))
+            {
+                defaults.Save();
+            }
             return defaults;
         }
 

@@ -34,4 +34,16 @@ public class ShortcutMapTests
         Assert.Equal("My copy", saved.Lookup("EXCEL", "Ctrl + C"));
         Assert.Contains("\"CHROME\"", File.ReadAllText(ShortcutsFile));
     }
+
+    [Fact]
+    public void Load_WithABrokenFile_UsesDefaultsAndLeavesTheFileAlone()
+    {
+        const string broken = """{ "Apps": { "EXCEL": { "Ctrl + C": "My copy", } }""";
+        File.WriteAllText(ShortcutsFile, broken);
+
+        var map = ShortcutMap.Load();
+
+        Assert.Equal("Copy", map.Lookup("EXCEL", "Ctrl + C"));
+        Assert.Equal(broken, File.ReadAllText(ShortcutsFile));
+    }
 }
