@@ -388,24 +388,24 @@ public partial class App : System.Windows.Application
 
     private sealed class ThemedContextMenuColorTable : ProfessionalColorTable
     {
-        public ThemedContextMenuColorTable(ContextMenuPalette palette) => ContextMenuPaletteHolder = palette;
-        public override System.Drawing.Color ToolStripDropDownBackground => ContextMenuPaletteHolder.Background;
-        public override System.Drawing.Color ImageMarginGradientBegin => ContextMenuPaletteHolder.Background;
-        public override System.Drawing.Color ImageMarginGradientMiddle => ContextMenuPaletteHolder.Background;
-        public override System.Drawing.Color ImageMarginGradientEnd => ContextMenuPaletteHolder.Background;
-        public override System.Drawing.Color MenuBorder => ContextMenuPaletteHolder.Border;
-        public override System.Drawing.Color MenuItemBorder => ContextMenuPaletteHolder.HoverBackground;
-        public override System.Drawing.Color MenuItemSelected => ContextMenuPaletteHolder.HoverBackground;
-        public override System.Drawing.Color MenuItemPressedGradientBegin => ContextMenuPaletteHolder.PressedBackground;
-        public override System.Drawing.Color MenuItemPressedGradientMiddle => ContextMenuPaletteHolder.PressedBackground;
-        public override System.Drawing.Color MenuItemPressedGradientEnd => ContextMenuPaletteHolder.PressedBackground;
-        public override System.Drawing.Color CheckBackground => ContextMenuPaletteHolder.CheckBackground;
-        public override System.Drawing.Color CheckSelectedBackground => ContextMenuPaletteHolder.CheckBackground;
-        public override System.Drawing.Color CheckPressedBackground => ContextMenuPaletteHolder.PressedBackground;
-        public override System.Drawing.Color SeparatorDark => ContextMenuPaletteHolder.Border;
-        public override System.Drawing.Color SeparatorLight => ContextMenuPaletteHolder.Border;
+        public ThemedContextMenuColorTable(ContextMenuPalette palette) => Palette = palette;
+        public override System.Drawing.Color ToolStripDropDownBackground => Palette.Background;
+        public override System.Drawing.Color ImageMarginGradientBegin => Palette.Background;
+        public override System.Drawing.Color ImageMarginGradientMiddle => Palette.Background;
+        public override System.Drawing.Color ImageMarginGradientEnd => Palette.Background;
+        public override System.Drawing.Color MenuBorder => Palette.Border;
+        public override System.Drawing.Color MenuItemBorder => Palette.HoverBackground;
+        public override System.Drawing.Color MenuItemSelected => Palette.HoverBackground;
+        public override System.Drawing.Color MenuItemPressedGradientBegin => Palette.PressedBackground;
+        public override System.Drawing.Color MenuItemPressedGradientMiddle => Palette.PressedBackground;
+        public override System.Drawing.Color MenuItemPressedGradientEnd => Palette.PressedBackground;
+        public override System.Drawing.Color CheckBackground => Palette.CheckBackground;
+        public override System.Drawing.Color CheckSelectedBackground => Palette.CheckBackground;
+        public override System.Drawing.Color CheckPressedBackground => Palette.PressedBackground;
+        public override System.Drawing.Color SeparatorDark => Palette.Border;
+        public override System.Drawing.Color SeparatorLight => Palette.Border;
 
-        private ContextMenuPalette ContextMenuPaletteHolder { get; }
+        private ContextMenuPalette Palette { get; }
     }
 
     private sealed class ThemedContextMenuRenderer(ContextMenuPalette palette) : ToolStripProfessionalRenderer
