@@ -86,9 +86,7 @@ public partial class App : System.Windows.Application
             RefreshToggleMenuItem();
         };
 
-        _toggleMenuItem = new ToolStripMenuItem
-        {
-        };
+        _toggleMenuItem = new ToolStripMenuItem();
         _toggleMenuItem.Click += (_, _) => _mainWindow?.ToggleDisplay();
         RefreshToggleMenuItem();
         menu.Items.Add(_toggleMenuItem);

@@ -121,8 +121,8 @@ public partial class FeedbackDialog : Window
         Directory.CreateDirectory(folder);
 
         var path = Path.Combine(folder, $"feedback-screenshot-{DateTime.UtcNow:yyyyMMdd-HHmmss}.png");
-        var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
-        encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(image));
+        var encoder = new PngBitmapEncoder();
+        encoder.Frames.Add(BitmapFrame.Create(image));
 
         using var stream = File.Create(path);
         encoder.Save(stream);

@@ -26,7 +26,7 @@ public partial class UpdateAvailableDialog : Window
         {
             SummaryHeading.Visibility = Visibility.Collapsed;
             SummaryText.Text = "Open the release notes to see what changed in this version.";
-            SummaryText.Foreground = (System.Windows.Media.Brush)FindResource("MutedInk");
+            SummaryText.Foreground = (Brush)FindResource("MutedInk");
         }
         else
         {
